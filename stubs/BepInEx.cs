@@ -1,0 +1,38 @@
+// Stand-in for the BepInEx loader: the plug-in attribute, the plug-in base class and its console log.
+using System;
+using System.Reflection;
+
+using BepInEx.Logging;
+
+namespace BepInEx
+{
+	public class BepInPlugin : Attribute
+	{
+		public BepInPlugin(string GUID, string Name, string Version)
+		{
+			this.Name = Name;
+		}
+
+		public string Name { get; }
+	}
+
+	public abstract class BaseUnityPlugin : UnityEngine.MonoBehaviour
+	{
+		protected BaseUnityPlugin()
+		{
+			Logger = new ManualLogSource(GetType().GetCustomAttribute<BepInPlugin>().Name);
+		}
+
+		protected ManualLogSource Logger { get; }
+	}
+}
+
+namespace BepInEx.Logging
+{
+	public class ManualLogSource(string sourceName)
+	{
+		public void LogWarning(object data) => Console.WriteLine($"[Warning:{sourceName}] {data}");
+
+		public void LogError(object data) => Console.WriteLine($"[Error  :{sourceName}] {data}");
+	}
+}
