@@ -29,8 +29,15 @@ namespace BepInEx
 
 namespace BepInEx.Logging
 {
-	public class ManualLogSource(string sourceName)
+	public class ManualLogSource
 	{
+		readonly string sourceName;
+
+		public ManualLogSource(string sourceName)
+		{
+			this.sourceName = sourceName;
+		}
+
 		public void LogWarning(object data) => Console.WriteLine($"[Warning:{sourceName}] {data}");
 
 		public void LogError(object data) => Console.WriteLine($"[Error  :{sourceName}] {data}");
