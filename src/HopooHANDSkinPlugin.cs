@@ -151,7 +151,7 @@ namespace HopooHANDSkin
 				TryCatchThrow("Icon", () => skin.icon = assetBundle.LoadAsset<Sprite>("Assets\\SkinMods\\HopooHANDSkin\\Icons\\HopooHANDSkinDefIcon.png"));
 
 				skin.name = skinName;
-				skin.nameToken = $"GARBENEX_SKIN_HOPOOHANDSKINDEF_NAME";
+				skin.nameToken = "GARBENEX_SKIN_HOPOOHANDSKINDEF_NAME";
 				skin.rootObject = modelPrefab;
 
 				// Uses the body's first skin as the base, so an empty skins array fails here and
