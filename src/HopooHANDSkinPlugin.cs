@@ -101,11 +101,9 @@ namespace HopooHANDSkin
 			// setup
 			try
 			{
-				GameObject bodyPrefab = null;
-
 				// find body prefab
 
-				bodyPrefab = BodyCatalog.FindBodyPrefab(bodyName);
+				GameObject bodyPrefab = BodyCatalog.FindBodyPrefab(bodyName);
 
 				if (!bodyPrefab)
 				{
