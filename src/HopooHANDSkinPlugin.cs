@@ -253,7 +253,7 @@ namespace HopooHANDSkin
 
 		internal static HopooHANDSkinPlugin Instance { get; private set; }
 		/// <summary>
-		/// Null until Start assigns Instance, so logging before then does nothing visible.
+		/// Null until Start assigns Instance.
 		/// </summary>
 		internal static ManualLogSource InstanceLogger => Instance?.Logger;
 
